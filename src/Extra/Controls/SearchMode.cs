@@ -1,0 +1,17 @@
+namespace Extra.Controls
+{
+    /// <summary>
+    /// Search modes that can be used by <see cref="ClearableSearchableTextBox"/>.
+    /// </summary>
+    public enum SearchMode
+    {
+        /// <summary>
+        /// Search as the user types.
+        /// </summary>
+        Instant,
+        /// <summary>
+        /// Search when the user presses Enter.
+        /// </summary>
+        Delayed
+    }
+}
