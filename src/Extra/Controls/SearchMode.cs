@@ -1,7 +1,7 @@
 namespace Extra.Controls
 {
     /// <summary>
-    /// Search modes that can be used by <see cref="ClearableSearchableTextBox"/>.
+    /// Search modes that can be used by <see cref="SearchTextBox"/>.
     /// </summary>
     public enum SearchMode
     {

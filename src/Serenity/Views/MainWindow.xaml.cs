@@ -802,7 +802,6 @@ namespace Serenity.Views
             if (!string.IsNullOrEmpty(starterSong))
             {
                 this.AddAudio(starterSong);
-                PlayList.CollectionChanged += AutoplaySong;
             }
         }
         #endregion
@@ -1078,6 +1077,7 @@ namespace Serenity.Views
             // the presence timer shows the new position.
             double to = (sender as FormattedSlider).Value;
             player.Position = TimeSpan.FromSeconds(to);
+            PlayerStatus.CurrentSongTime = TimeSpan.FromSeconds(to);
             discordStartTime = DateTime.UtcNow - TimeSpan.FromSeconds(to);
             dragStarted = false;
         }
