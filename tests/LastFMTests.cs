@@ -18,13 +18,17 @@ namespace Serenity.Tests
         private readonly string prefix = Loopback.FreePrefix();
         private readonly LastFmServer server;
 
+        static LastFMTests()
+        {
+            // The browser stand-in, xdg-open, is in stubs/.
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(SourceFolder(), "..", "stubs")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        }
+
         public LastFMTests()
         {
             server = new LastFmServer(prefix, "YOUR_LASTFM_SHARED_SECRET", "listener");
             LastFM.ApiRoot = prefix + "2.0/";
             LastFM.AuthUrl = prefix + "api/auth/";
-            // The browser stand-in, xdg-open, is in stubs/.
-            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(SourceFolder(), "..", "stubs")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         }
 
         public void Dispose() => server.Dispose();
