@@ -117,7 +117,8 @@ namespace Serenity.Views
             // this method has returned.
             await Task.Run(() =>
             {
-                IEnumerable<string> files = Directory.EnumerateFiles(dir, "*.*", SearchOption.AllDirectories)
+                // Folders that can't be read, such as a drive's System Volume Information, are skipped.
+                IEnumerable<string> files = Directory.EnumerateFiles(dir, "*.*", new EnumerationOptions { RecurseSubdirectories = true, MatchType = MatchType.Win32, AttributesToSkip = 0 })
                     .Where(x => x.EndsWith(".aac", StringComparison.InvariantCultureIgnoreCase)
                         || x.EndsWith("flac", StringComparison.InvariantCultureIgnoreCase)
                         || x.EndsWith("m4a", StringComparison.InvariantCultureIgnoreCase)
@@ -154,9 +155,9 @@ namespace Serenity.Views
 
         private async void AddFilesToPlayList(string[] fileNames)
         {
-            // Only the first entry is checked for existence. Later entries that fail are caught
-            // per file below.
-            if (fileNames.Length == 0 || string.IsNullOrWhiteSpace(fileNames[0]) || !File.Exists(fileNames[0]))
+            // Nothing is done unless some entry is an existing file, such as when a folder alone
+            // is given. Entries that fail are caught per file below.
+            if (!fileNames.Any(File.Exists))
             {
                 return;
             }
@@ -314,6 +315,12 @@ namespace Serenity.Views
             // the next track is opened.
             Thread.Sleep(100);
             DataGrid grid = this.FindChild<DataGrid>();
+
+            // A media key still reaches here when the list is empty; there is nothing to pick.
+            if (PlayList.Count == 0)
+            {
+                return;
+            }
 
             // Play in order
             if (PlayerStatus.Random == 0)
@@ -633,6 +640,7 @@ namespace Serenity.Views
                 }
 
                 playedList.Remove((grid.Items[grid.SelectedIndex] as Audio).Filename);
+                PreSearchPlayList.Remove(grid.Items[grid.SelectedIndex] as Audio);
                 PlayList.RemoveAt(grid.SelectedIndex);
             }
 
@@ -702,7 +710,8 @@ namespace Serenity.Views
         #region Custom MainWindow functions
         /// <summary>
         /// The argument may be a folder placeholder, a single audio file or a playlist text file.
-        /// All three loaders are tried, and each ignores input it cannot handle.
+        /// The folder and file loaders are tried, and each ignores input it cannot handle; only an
+        /// existing .sp file is read as a playlist.
         /// </summary>
         internal void AddAudio(string toInsert)
         {
@@ -715,7 +724,10 @@ namespace Serenity.Views
             
             this.AddDirectoryToPlayList(toInsert);
             this.AddFilesToPlayList(new string[] { toInsert });
-            AddFilesToPlayList(File.ReadAllLines(toInsert));
+            if (File.Exists(toInsert) && Path.GetExtension(toInsert).Equals(".sp", StringComparison.InvariantCultureIgnoreCase))
+            {
+                AddFilesToPlayList(File.ReadAllLines(toInsert));
+            }
 
             PreSearchPlayList = string.IsNullOrWhiteSpace(searchTextBox.Text)
                 ? PlayList.Copy()
@@ -1136,7 +1148,7 @@ namespace Serenity.Views
         #region CanExecute method
         private void CheckUpdates_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = File.Exists("Updater.exe");
+            e.CanExecute = File.Exists(Path.Combine(AppContext.BaseDirectory, "Updater.exe"));
         }
 
         private void IsPlaying_CanExecute(object sender, CanExecuteRoutedEventArgs e)

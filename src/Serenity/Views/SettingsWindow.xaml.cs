@@ -59,9 +59,9 @@ namespace Serenity.Views
             Assembly assembly = Assembly.GetExecutingAssembly();
 
             // The path is quoted so the shell command and icon entries still work when the install
-            // folder contains spaces. It resolves the assembly name against the current working
-            // directory, not the assembly location.
-            string path = $"\"{Path.GetFullPath(assembly.GetName().Name)}.exe\"";
+            // folder contains spaces. It is the executable in the install folder, whatever the
+            // current working directory.
+            string path = $"\"{Path.Combine(AppContext.BaseDirectory, assembly.GetName().Name)}.exe\"";
 
             string[] extensions = new[] { ".aac", ".flac", ".m4a", ".mp3", ".sp", ".wav", ".wma" };
             foreach (string extension in extensions)
@@ -81,7 +81,7 @@ namespace Serenity.Views
                 key.CreateSubKey("DefaultIcon").SetValue(string.Empty, $"{ path },0");
             }
 
-            string[] trgKeys = new[] { @"Classes\Applications\" + $"{ProgId}.exe" };
+            string[] trgKeys = new[] { @"Software\Classes\Applications\" + $"{ProgId}.exe" };
             foreach (string trgKey in trgKeys)
             {
                 // Passing false means a missing key is not an error, so running this again is
