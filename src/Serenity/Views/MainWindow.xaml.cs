@@ -311,16 +311,16 @@ namespace Serenity.Views
 
         private void PlayNextSong_Executed(object sender, EventArgs e)
         {
-            // The short pause gives the stop issued just before this call time to settle before
-            // the next track is opened.
-            Thread.Sleep(100);
-            DataGrid grid = this.FindChild<DataGrid>();
-
             // A media key still reaches here when the list is empty; there is nothing to pick.
             if (PlayList.Count == 0)
             {
                 return;
             }
+
+            // The short pause gives the stop issued just before this call time to settle before
+            // the next track is opened.
+            Thread.Sleep(100);
+            DataGrid grid = this.FindChild<DataGrid>();
 
             // Play in order
             if (PlayerStatus.Random == 0)
