@@ -83,7 +83,7 @@ namespace Serenity.Views
 
             // A stored session file named after the user must exist. Otherwise the user name is
             // cleared and scrobbling stays off.
-            if (!string.IsNullOrEmpty(App.SPSettings.LastFMUser) && File.Exists(Path.Combine(playlistsFolder, App.SPSettings.LastFMUser)) == true)
+            if (!string.IsNullOrEmpty(App.SPSettings.LastFMUser) && File.Exists(Path.Combine(playlistsFolder, App.SPSettings.LastFMUser)))
             {
                 LastFM.LoadSession(Path.Combine(playlistsFolder, App.SPSettings.LastFMUser));
             }
@@ -143,13 +143,13 @@ namespace Serenity.Views
                     {
                         audio.Duration = TagLib.File.Create(audio.Filename).Properties.Duration;
                         PlayerStatus.TotalDuration += audio.Duration;
-                        System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => PlayList.Add(audio)));
+                        Application.Current.Dispatcher.BeginInvoke(new Action(() => PlayList.Add(audio)));
                     }
                     catch (Exception exception) when (exception is TagLib.CorruptFileException || exception is TagLib.UnsupportedFormatException || exception is NullReferenceException) { }
                 }
                 // The playlist is saved through the dispatcher, which queues the save behind the
                 // adds posted above.
-                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => WriteDefaultPlaylist()));
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => WriteDefaultPlaylist()));
             });
         }
 
@@ -186,12 +186,12 @@ namespace Serenity.Views
                         {
                             audio.Duration = TagLib.File.Create(audio.Filename).Properties.Duration;
                             PlayerStatus.TotalDuration += audio.Duration;
-                            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => PlayList.Add(audio)));
+                            Application.Current.Dispatcher.BeginInvoke(new Action(() => PlayList.Add(audio)));
                         }
                         catch (Exception exception) when (exception is TagLib.CorruptFileException || exception is TagLib.UnsupportedFormatException || exception is NullReferenceException || exception is FileNotFoundException) { }
                     }
                 }
-                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => WriteDefaultPlaylist()));
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => WriteDefaultPlaylist()));
             });
         }
 
@@ -497,7 +497,7 @@ namespace Serenity.Views
             discordStartTime = DateTime.UtcNow;
 
             string filename = Path.GetFileNameWithoutExtension(audio.Filename);
-            Title = filename + System.Environment.NewLine + " - " + Properties.Resources.AppName;
+            Title = filename + Environment.NewLine + " - " + Properties.Resources.AppName;
             SetAlbumArt();
 
             // Only tracks longer than 30 seconds are scrobbled.
@@ -580,7 +580,7 @@ namespace Serenity.Views
             {
                 image.EndInit();
             }
-            catch (Exception exception) when (exception is System.IO.FileFormatException || exception is NotSupportedException)
+            catch (Exception exception) when (exception is FileFormatException || exception is NotSupportedException)
             {
                 image = new BitmapImage();
                 image.BeginInit();
@@ -872,10 +872,10 @@ namespace Serenity.Views
         private void About_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             Assembly asm = Assembly.GetExecutingAssembly();
-            System.Windows.MessageBox.Show("Serenity v" + asm.GetName().Version + Environment.NewLine + "by Fenvenia" +
+            MessageBox.Show("Serenity v" + asm.GetName().Version + Environment.NewLine + "by Fenvenia" +
                 Environment.NewLine + Environment.NewLine + "The Serenity audio player is a tribute to quietjournal, with love." +
                 Environment.NewLine + Environment.NewLine + Environment.NewLine + "Icons by Google Inc., under the Creative Commons Attribution-ShareAlike 3.0 Unported License: http://creativecommons.org/licenses/by-sa/3.0",
-                Properties.Resources.AppName, System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         private void AddAudio_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -1183,7 +1183,7 @@ namespace Serenity.Views
 
         private void OpenImageWindow_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            System.Windows.Controls.Image img = ((e.OriginalSource as System.Windows.Controls.Button).Content as System.Windows.Controls.Image);
+            Image img = (e.OriginalSource as System.Windows.Controls.Button).Content as Image;
             // Return if Art was not found
             if (img.Source == null)
             {

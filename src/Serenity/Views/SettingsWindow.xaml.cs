@@ -100,7 +100,7 @@ namespace Serenity.Views
         private async void SignInLastFM_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             LastFM.GetRequestToken();
-            if (System.Windows.MessageBox.Show(this, string.Format(Properties.Resources.SignInMessage, Environment.NewLine), Properties.Resources.AppName, System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Asterisk, System.Windows.MessageBoxResult.Cancel, System.Windows.MessageBoxOptions.None) == System.Windows.MessageBoxResult.OK)
+            if (MessageBox.Show(this, string.Format(Properties.Resources.SignInMessage, Environment.NewLine), Properties.Resources.AppName, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk, MessageBoxResult.Cancel, MessageBoxOptions.None) == MessageBoxResult.OK)
             {
                 // The session request runs off the UI thread; a WebException gets one retry, and a
                 // second failure propagates out of this async void handler.
